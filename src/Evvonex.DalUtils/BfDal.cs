@@ -40,8 +40,8 @@ namespace Evvonex.DalUtils {
         public BfDalUtils(Type t) {
             List<string> keys = new List<string>();
             StringBuilder where = new StringBuilder();
-            StringBuilder set1 = new StringBuilder();
-            StringBuilder set2 = new StringBuilder();
+            StringBuilder sets = new StringBuilder();
+            StringBuilder setsAll = new StringBuilder();
             StringBuilder cols = new StringBuilder();
             StringBuilder vals = new StringBuilder();
             StringBuilder orders = new StringBuilder();
@@ -74,39 +74,39 @@ namespace Evvonex.DalUtils {
                 }
                 where.Append(string.Format(WhereFmt, prop.Name));
                 if (!isKey && prop != properties[0]) {
-                    set1.Append(string.Format(SetFmt, prop.Name));
-                    set2.Append($"{prop.Name}=:{prop.Name},");
+                    sets.Append(string.Format(SetFmt, prop.Name));
+                    setsAll.Append($"{prop.Name}=:{prop.Name},");
                     cols.Append(string.Format(ColFmt, prop.Name));
                     vals.Append(string.Format(ValueFmt, prop.Name));
                 }
             }
             if (keys.Count == 0) {
                 keyAttr.Append($"{properties[0].Name}=:{properties[0].Name}");
-                set1.Append($"{properties[0].Name}={properties[0].Name},");
-                set2.Append($"{properties[0].Name}={properties[0].Name},");
+                sets.Append($"{properties[0].Name}={properties[0].Name},");
+                setsAll.Append($"{properties[0].Name}={properties[0].Name},");
                 cols.Append($"{properties[0].Name},");
                 vals.Append($":{properties[0].Name},");
             }
             else {
                 if (!isKeySeq) {
                     //主键需要更新时
-                    set1.Append(string.Format(SetFmt, properties[0].Name));
-                    set2.Append($"{properties[0].Name}=:{properties[0].Name},");
+                    sets.Append(string.Format(SetFmt, properties[0].Name));
+                    setsAll.Append($"{properties[0].Name}=:{properties[0].Name},");
                     cols.Append(string.Format(ColFmt, properties[0].Name));
                     vals.Append(string.Format(ValueFmt, properties[0].Name));
                 }
                 foreach (var item in keys) {
                     keyAttr.Append($"{item}=:{item} AND ");
-                    set1.Append($"{item}={item},");
-                    set2.Append($"{item}={item},");
+                    sets.Append($"{item}={item},");
+                    setsAll.Append($"{item}={item},");
                     cols.Append($"{item},");
                     vals.Append($":{item},");
                 }
             }
             if (cols.Length > 0) cols.Remove(cols.Length - 1, 1);
             if (vals.Length > 0) vals.Remove(vals.Length - 1, 1);
-            if (set1.Length > 0) set1.Remove(set1.Length - 1, 1);
-            if (set2.Length > 0) set2.Remove(set2.Length - 1, 1);
+            if (sets.Length > 0) sets.Remove(sets.Length - 1, 1);
+            if (setsAll.Length > 0) setsAll.Remove(setsAll.Length - 1, 1);
             if (keys.Count > 0) keyAttr.Remove(keyAttr.Length - 5, 5);  // 去掉AND
             if (orders.Length > 0) {
                 orders.Insert(0, $"ORDER BY ");
@@ -116,8 +116,8 @@ namespace Evvonex.DalUtils {
             SQL_SELECT = string.Format(selFmt, tblName, where, orders);
             SQL_SELECT_CNT = string.Format(selCntFmt, tblName, where);
             SQL_INSERT = string.Format(InsertFmt, tblName, cols, vals);
-            SQL_UPDATE = string.Format(UpdateFmt, tblName, set1, keyAttr);
-            SQL_UPDATE_ALL = string.Format(UpdateFmt, tblName, set2, keyAttr);
+            SQL_UPDATE = string.Format(UpdateFmt, tblName, sets, keyAttr);
+            SQL_UPDATE_ALL = string.Format(UpdateFmt, tblName, setsAll, keyAttr);
             SQL_DELETE = string.Format(DeleteFmt, tblName, keyAttr);
         }
     }
