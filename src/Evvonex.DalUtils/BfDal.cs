@@ -46,7 +46,7 @@ namespace Evvonex.DalUtils {
             StringBuilder vals = new StringBuilder();
             StringBuilder orders = new StringBuilder();
             // 可能主键是db sequence
-            StringBuilder keyAttr = new StringBuilder();
+            StringBuilder keyWhere = new StringBuilder();
             bool isKeySeq = false;
 
             string tblName = t.Name;
@@ -81,7 +81,7 @@ namespace Evvonex.DalUtils {
                 }
             }
             if (keys.Count == 0) {
-                keyAttr.Append($"{properties[0].Name}=:{properties[0].Name}");
+                keyWhere.Append($"{properties[0].Name}=:{properties[0].Name}");
                 sets.Append($"{properties[0].Name}={properties[0].Name},");
                 setsAll.Append($"{properties[0].Name}={properties[0].Name},");
                 cols.Append($"{properties[0].Name},");
@@ -96,7 +96,7 @@ namespace Evvonex.DalUtils {
                     vals.Append(string.Format(ValueFmt, properties[0].Name));
                 }
                 foreach (var item in keys) {
-                    keyAttr.Append($"{item}=:{item} AND ");
+                    keyWhere.Append($"{item}=:{item} AND ");
                     sets.Append($"{item}={item},");
                     setsAll.Append($"{item}={item},");
                     cols.Append($"{item},");
@@ -107,7 +107,7 @@ namespace Evvonex.DalUtils {
             if (vals.Length > 0) vals.Remove(vals.Length - 1, 1);
             if (sets.Length > 0) sets.Remove(sets.Length - 1, 1);
             if (setsAll.Length > 0) setsAll.Remove(setsAll.Length - 1, 1);
-            if (keys.Count > 0) keyAttr.Remove(keyAttr.Length - 5, 5);  // 去掉AND
+            if (keys.Count > 0) keyWhere.Remove(keyWhere.Length - 5, 5);  // 去掉AND
             if (orders.Length > 0) {
                 orders.Insert(0, $"ORDER BY ");
                 orders.Remove(orders.Length - 1, 1);
@@ -116,9 +116,9 @@ namespace Evvonex.DalUtils {
             SQL_SELECT = string.Format(selFmt, tblName, where, orders);
             SQL_SELECT_CNT = string.Format(selCntFmt, tblName, where);
             SQL_INSERT = string.Format(InsertFmt, tblName, cols, vals);
-            SQL_UPDATE = string.Format(UpdateFmt, tblName, sets, keyAttr);
-            SQL_UPDATE_ALL = string.Format(UpdateFmt, tblName, setsAll, keyAttr);
-            SQL_DELETE = string.Format(DeleteFmt, tblName, keyAttr);
+            SQL_UPDATE = string.Format(UpdateFmt, tblName, sets, keyWhere);
+            SQL_UPDATE_ALL = string.Format(UpdateFmt, tblName, setsAll, keyWhere);
+            SQL_DELETE = string.Format(DeleteFmt, tblName, keyWhere);
         }
     }
 }
