@@ -109,7 +109,7 @@ namespace Evvonex.DalUtils {
             if (setsAll.Length > 0) setsAll.Remove(setsAll.Length - 1, 1);
             if (keys.Count > 0) keyWhere.Remove(keyWhere.Length - 5, 5);  // 去掉AND
             if (orders.Length > 0) {
-                orders.Insert(0, $"ORDER BY ");
+                orders.Insert(0, "ORDER BY ");
                 orders.Remove(orders.Length - 1, 1);
             }
 
